@@ -15,9 +15,11 @@ namespace DeflateLib
 		{
 			CompressedData cd = new CompressedData();
 
-			cd.WriteByte(data[0]);
+			cd.WriteByte(data[index]);
 
-			int pos = 1;
+			// From here on positions are taken in data itself, so length becomes the end of the range.
+			int pos = index + 1;
+			length += index;
 
 			while (pos < length - 2)
 			{

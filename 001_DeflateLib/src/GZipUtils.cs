@@ -257,6 +257,8 @@ namespace DeflateLib {
 			result.ModificationTime = (UInt32)(buf[4] | (buf[5] << 8) | (buf[6] << 16) | (buf[7] << 24));
 			result.OS = buf[9];
 			Byte flags = buf[3];
+			if ((flags & TextFlag) != 0)
+				result.Text = String.Empty;
 			//Additional stuff
 			if ((flags & ExtraFlag) != 0) {
 				List<GZipExtra> extraItems = new List<GZipExtra>();
