@@ -258,6 +258,36 @@ namespace MivoLin
         }
 
         /// <summary>
+        /// Fills the home page: the quick-link tiles, the site-map categories and the sites of the chosen one.
+        /// </summary>
+        private void InitItems()
+        {
+            QuickLinkContainer quickLinkContainer = new QuickLinkContainer(this.ActualHeight);
+            quickLinkContainer.clickAction = new ClickEventHandler(this.QuickLinkItem_Click);
+            ItemGridView.Children.Add(quickLinkContainer);
+
+            arrowShow = new TitleList();
+            arrowShow.SetTitle("Site Map");
+            foreach (SiteMapItemData data in SiteMapManager.InstanceL().GetList())
+            {
+                SiteMapItem item = new SiteMapItem();
+                item.clickAction = new RoutedEventHandler(this.SiteMap_Click);
+                item.SetTitle(data.strTitle);
+                arrowShow.AddItem(item);
+            }
+
+            siteMapContainer = new SiteMapContainer(this.ActualHeight);
+            siteMapContainer.clickAction = new ClickEventHandler(this.SiteMapDetail_Click);
+
+            StackPanel siteMap = new StackPanel();
+            siteMap.Orientation = Orientation.Horizontal;
+            siteMap.Children.Add(arrowShow);
+            siteMap.Children.Add(siteMapContainer);
+            Grid.SetColumn(siteMap, 1);
+            HomePageContent.Children.Add(siteMap);
+        }
+
+        /// <summary>
         /// Invoked when this control is unloaded.
         /// </summary>
         private void Page_Unloaded(object sender, RoutedEventArgs e)
@@ -551,6 +581,14 @@ namespace MivoLin
             UpdateAppBarRefresh(true);
             UpdateAppBarButtonsState();
             UpdateAppBarHomePageClose();
+        }
+
+        void UpdateAppBarRefresh(bool bLoading)
+        {
+            if (bLoading)
+                btnRefreshImg.Source = new BitmapImage(new Uri("ms-resource://MivoLin/Images/AppBar/Stop.png"));
+            else
+                btnRefreshImg.Source = new BitmapImage(new Uri("ms-resource://MivoLin/Images/AppBar/Refresh.png"));
         }
 
         void UpdateAppBarTitle(string strText)

@@ -31,6 +31,29 @@ namespace MivoLin.UIControl
         public PageItem pageItem;
         public ClickEventHandler clickAction;
         public ClickEventHandler clickClose;
+        public MultiWndItem()
+        {
+            this.InitializeComponent();
+        }
+        /// <summary>
+        /// The quick-link or site-map icon of the page's host, else its favicon, else the default logo.
+        /// </summary>
+        private void SetImage(string url)
+        {
+            string icon = QuickLinkManager.InstanceL().GetURLIcon(url);
+            if (string.IsNullOrEmpty(icon))
+                icon = SiteMapManager.InstanceL().GetURLIcon(url);
+            if (!string.IsNullOrEmpty(icon))
+            {
+                imageIcon.Source = new BitmapImage(new Uri(icon));
+                return;
+            }
+            BitmapImage favicon = FaviconMgr.InstanceL().GetIcon(url, image_ImageDownloaded);
+            if (favicon != null)
+                imageIcon.Source = favicon;
+            else
+                imageIcon.Source = new BitmapImage(new Uri(FaviconMgr.GetDefaultLogo()));
+        }
         public void SetTitle(string strTitle)
         {
             if (string.IsNullOrEmpty(strTitle)) return;
@@ -338,6 +361,11 @@ namespace MivoLin.UIControl
             ChangeToVerticalMode();
             if(smallIcon.Source == null)
                 smallIcon.Source = imageIcon.Source;
+        }
+        public void SetImage(string strIcon)
+        {
+            if (string.IsNullOrEmpty(strIcon)) return;
+            imageIcon.Source = new BitmapImage(new Uri(QuickLinkItemSingle.GetImage(strIcon)));
         }
         public void SetBrush(Color clrStart, Color clrEnd)
         {

@@ -1,5 +1,7 @@
+using System;
 using Windows.UI.Xaml;
 using Windows.UI.Xaml.Controls;
+using Windows.UI.Xaml.Media.Imaging;
 
 namespace MivoLin.UIControl
 {
@@ -24,6 +26,13 @@ namespace MivoLin.UIControl
             if (string.IsNullOrEmpty(strText)) return;
 
             detail.Text = strText;
+        }
+
+        public void SetImage(string strIcon)
+        {
+            if (string.IsNullOrEmpty(strIcon)) return;
+
+            imageIcon.Source = new BitmapImage(new Uri(GetSideImage(strIcon)));
         }
 
         public static string GetSideImage(string strIcon)

@@ -11,6 +11,7 @@ using Windows.UI.Xaml.Input;
 using Windows.UI.Xaml.Media;
 using Windows.UI.Xaml.Navigation;
 using Windows.UI.Xaml.Media.Animation;
+using Windows.UI.Xaml.Media.Imaging;
 
 namespace MivoLin.UIControl
 {
@@ -48,6 +49,18 @@ namespace MivoLin.UIControl
             if (string.IsNullOrEmpty(strTitle))
                 return;
             title.Text = strTitle;
+        }
+
+        public void SetImage(string strIcon)
+        {
+            if (string.IsNullOrEmpty(strIcon))
+                return;
+            imageIcon.Source = new BitmapImage(new Uri(GetImage(strIcon)));
+        }
+
+        public static string GetImage(string strIcon)
+        {
+            return "ms-resource://MivoLin/Images/QuickLink/" + strIcon;
         }
 
         public void SetBrush(Windows.UI.Color clrStart, Windows.UI.Color clrEnd)

@@ -9,6 +9,7 @@ using Windows.UI.Xaml.Data;
 using Windows.UI.Xaml.Input;
 using Windows.UI.Xaml.Media;
 using Windows.UI.Xaml.Navigation;
+using Windows.UI.Xaml.Media.Imaging;
 
 namespace MivoLin.UIControl
 {
@@ -40,6 +41,13 @@ namespace MivoLin.UIControl
             if (string.IsNullOrEmpty(strTitle))
                 return;
             title.Text = strTitle;
+        }
+
+        public void SetImage(string strIcon)
+        {
+            if (string.IsNullOrEmpty(strIcon))
+                return;
+            imageIcon.Source = new BitmapImage(new Uri(GetSiteMapImage(strIcon)));
         }
 
         public static String GetSiteMapImage(string strIcon)

@@ -107,9 +107,4 @@ namespace MivoLin.UIDataContain
             item.Active();
         }
     }
-    enum CreatePageMode
-    {        
-        ToTheRight,
-        ToTheLast
-    }
 }

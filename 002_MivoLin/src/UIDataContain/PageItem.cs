@@ -1,5 +1,4 @@
 using MivoLin.UIDataContain;
-using MivoLin.UtilityClass;
 using System;
 using System.ComponentModel;
 using System.Net.Http;
@@ -264,14 +263,44 @@ namespace MivoLin.UIDataContain
                     _HistoryController.Add(item);
                     this.Title = url;
                     this.URL = url;
-                    this._ReadyForJSInvoke = false;
-                    this._CheckContentReadyTimer.Stop();
-                    this._CheckContentReadyTimer.Interval = TimeSpan.FromMilliseconds(600);
-                    this._CheckContentReadyTimer.Start();
-                    if (this.ContentLoadStartedEvent != null)
-                        this.ContentLoadStartedEvent(this, new EventArgs());
+                    this.RestartContentCheck();
                     break;
             }
+        }
+
+        private void RestartContentCheck()
+        {
+            this._ReadyForJSInvoke = false;
+            this._CheckContentReadyTimer.Stop();
+            this._CheckContentReadyTimer.Interval = TimeSpan.FromMilliseconds(600);
+            this._CheckContentReadyTimer.Start();
+            if (this.ContentLoadStartedEvent != null)
+                this.ContentLoadStartedEvent(this, new EventArgs());
+        }
+
+        /// <summary>
+        /// Leaves the home page for url. From the home page the history starts afresh, so Back returns there.
+        /// </summary>
+        public void Navigate(string url)
+        {
+            if (this.InHomePage)
+                this.CLear();
+            _HistoryController.Add(new DocumentItem(url));
+            this.InHomePage = false;
+            this.Title = url;
+            this.URL = url;
+            this.PageView.Navigate(new Uri(url));
+            FaviconMgr.InstanceL().OnGoUrl(url);
+            this.RestartContentCheck();
+        }
+
+        public void Refresh()
+        {
+            if (this.InHomePage)
+                return;
+            this._HistoryController.Current.IsLoadingCompleted = false;
+            this.PageView.Navigate(new Uri(this.URL));
+            this.RestartContentCheck();
         }
 
         public Boolean CanGoBack { get { return !this.InHomePage; } }
