@@ -1,9 +1,7 @@
 // Stand-in for Windows.ApplicationModel, view management and display: the package folder, launch and suspend, the snapped layout.
 using System;
-using System.IO;
 using Windows.Foundation;
 using Windows.Storage;
-using Windows.UI.Xaml;
 
 namespace Windows.ApplicationModel
 {
@@ -18,7 +16,7 @@ namespace Windows.ApplicationModel
         /// </summary>
         public StorageFolder InstalledLocation
         {
-            get { return new StorageFolder(Path.GetDirectoryName(Application.Current.GetType().Assembly.Location)); }
+            get { return new StorageFolder(AppContext.BaseDirectory); }
         }
 
         public StorageFolder InstalledLocationAsStorageFolder { get { return InstalledLocation; } }

@@ -85,7 +85,7 @@ namespace Windows.UI.Xaml
                 ApplicationLayout.Reset();
                 Window.Current = new Window();
                 Guard(() => app.Launch(new LaunchActivatedEventArgs { PreviousExecutionState = state }));
-                RunQueued();
+                Wait(TimeSpan.FromSeconds(10), () => Window.Current.Activated);
                 if (!crashed)
                     output.WriteLine("launched; previous state " + state);
 

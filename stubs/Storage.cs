@@ -8,7 +8,6 @@ using System.Text;
 using System.Threading.Tasks;
 using Windows.Foundation;
 using Windows.Storage.Streams;
-using Windows.UI.Xaml;
 
 namespace Windows.Storage
 {
@@ -72,7 +71,7 @@ namespace Windows.Storage
                 string path = Environment.GetEnvironmentVariable(LocalFolderVariable);
                 if (string.IsNullOrEmpty(path))
                     path = global::System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
-                        Application.Current.GetType().Assembly.GetName().Name);
+                        global::System.Reflection.Assembly.GetEntryAssembly().GetName().Name);
                 Directory.CreateDirectory(path);
                 return new StorageFolder(path);
             }

@@ -291,7 +291,7 @@ namespace Windows.UI.Xaml
         public static Window Current { get; internal set; }
 
         internal UIElement FocusedElement;
-        private bool activated;
+        internal bool Activated;
 
         public UIElement Content { get; set; }
 
@@ -300,9 +300,9 @@ namespace Windows.UI.Xaml
         /// </summary>
         public void Activate()
         {
-            if (activated || Content == null)
+            if (Activated || Content == null)
                 return;
-            activated = true;
+            Activated = true;
             UIElement.RaiseLoaded(Content);
             FrameworkElement content = Content as FrameworkElement;
             if (content != null)
@@ -329,6 +329,8 @@ namespace Windows.UI.Xaml
 
         public void Stop()
         {
+            if (!IsEnabled)
+                return;
             IsEnabled = false;
             Host.Current.Timers.Remove(this);
         }
