@@ -79,7 +79,6 @@ namespace Windows.UI.ViewManagement
 
     public sealed class ApplicationLayoutChangedEventArgs
     {
-        public ApplicationLayoutState Layout { get; internal set; }
     }
 
     public sealed class ApplicationLayout
@@ -111,7 +110,7 @@ namespace Windows.UI.ViewManagement
             Value = state;
             ApplicationLayout layout = GetForCurrentView();
             if (layout.LayoutChanged != null)
-                layout.LayoutChanged(layout, new ApplicationLayoutChangedEventArgs { Layout = state });
+                layout.LayoutChanged(layout, new ApplicationLayoutChangedEventArgs());
         }
     }
 }

@@ -54,13 +54,6 @@ namespace Windows.UI.Xaml.Controls
                 owner.Release(item);
             base.ClearItems();
         }
-
-        protected override void SetItem(int index, UIElement item)
-        {
-            owner.Release(this[index]);
-            base.SetItem(index, item);
-            owner.Adopt(item);
-        }
     }
 
     public class Panel : FrameworkElement
@@ -155,25 +148,8 @@ namespace Windows.UI.Xaml.Controls
         }
     }
 
-    public class UserControl : Control
+    public class UserControl : ContentControl
     {
-        private UIElement content;
-
-        public UIElement Content
-        {
-            get { return content; }
-            set
-            {
-                Release(content);
-                content = value;
-                Adopt(content);
-            }
-        }
-
-        internal override IEnumerable<UIElement> ChildElements
-        {
-            get { return content != null ? new[] { content } : Enumerable.Empty<UIElement>(); }
-        }
     }
 
     public class Button : ButtonBase
@@ -258,7 +234,7 @@ namespace Windows.UI.Xaml.Controls
                 catch (Exception)
                 {
                 }
-                host.Post(() => OnFetched(current, source, page));
+                host.Post(() => OnFetched(current, page));
             });
         }
 
@@ -286,14 +262,14 @@ namespace Windows.UI.Xaml.Controls
                 ScriptNotify(this, new NotifyEventArgs { Value = value });
         }
 
-        private void OnFetched(int current, Uri source, string page)
+        private void OnFetched(int current, string page)
         {
             if (current != navigation)
                 return;
             failed = page == null;
             Document = page;
             if (LoadCompleted != null)
-                LoadCompleted(this, new NavigationEventArgs { Uri = source });
+                LoadCompleted(this, new NavigationEventArgs());
         }
     }
 }
@@ -355,7 +331,6 @@ namespace Windows.UI.Xaml.Navigation
 {
     public sealed class NavigationEventArgs : EventArgs
     {
-        public Uri Uri { get; internal set; }
     }
 
     public delegate void LoadCompletedEventHandler(object sender, NavigationEventArgs e);

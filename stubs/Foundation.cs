@@ -79,8 +79,6 @@ namespace Windows.UI
         public byte R;
         public byte G;
         public byte B;
-
-        public override string ToString() { return string.Format("#{0:X2}{1:X2}{2:X2}{3:X2}", A, R, G, B); }
     }
 
     public static class ColorHelper

@@ -17,10 +17,7 @@ namespace Windows.UI.Xaml.Media
     {
         public SolidColorBrush(Color color)
         {
-            Color = color;
         }
-
-        public Color Color { get; set; }
     }
 
     public sealed class GradientStop : DependencyObject
@@ -99,7 +96,7 @@ namespace Windows.UI.Xaml.Media.Imaging
             UriSource = uriSource;
         }
 
-        public Uri UriSource { get; set; }
+        internal Uri UriSource;
 
         public void SetSource(IRandomAccessStream streamSource)
         {
@@ -119,9 +116,7 @@ namespace Windows.UI.Xaml.Media.Animation
 {
     public enum EasingMode
     {
-        EaseOut,
-        EaseIn,
-        EaseInOut
+        EaseOut
     }
 
     public class EasingFunctionBase : DependencyObject
@@ -170,9 +165,6 @@ namespace Windows.UI.Xaml.Media.Animation
 
     public class Timeline : DependencyObject
     {
-        internal DependencyObject Target;
-        internal string TargetProperty;
-
         public Duration Duration { get; set; }
         public TimeSpan? BeginTime { get; set; }
     }
@@ -201,12 +193,10 @@ namespace Windows.UI.Xaml.Media.Animation
 
         public static void SetTarget(Timeline timeline, DependencyObject target)
         {
-            timeline.Target = target;
         }
 
         public static void SetTargetProperty(Timeline timeline, string path)
         {
-            timeline.TargetProperty = path;
         }
 
         public void Begin()

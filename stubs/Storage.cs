@@ -13,8 +13,7 @@ namespace Windows.Storage
 {
     public enum FileAccessMode
     {
-        Read,
-        ReadWrite
+        Read
     }
 
     public sealed class StorageFolder
@@ -46,9 +45,7 @@ namespace Windows.Storage
 
         public IAsyncOperation<IRandomAccessStream> OpenAsync(FileAccessMode accessMode)
         {
-            FileStream stream = accessMode == FileAccessMode.Read
-                ? new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read)
-                : new FileStream(path, FileMode.OpenOrCreate, FileAccess.ReadWrite);
+            FileStream stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read);
             return AsyncOperation<IRandomAccessStream>.FromResult(new InMemoryRandomAccessStream(stream));
         }
     }

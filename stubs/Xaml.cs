@@ -220,7 +220,6 @@ namespace Windows.UI.Xaml
     public class UnhandledExceptionEventArgs : EventArgs
     {
         public Exception Exception { get; internal set; }
-        public string Message { get { return Exception.Message; } }
         public bool Handled { get; set; }
     }
 
@@ -228,15 +227,8 @@ namespace Windows.UI.Xaml
 
     public class Application
     {
-        public static Application Current { get; private set; }
-
         public event SuspendingEventHandler Suspending;
         public event UnhandledExceptionEventHandler UnhandledException;
-
-        public Application()
-        {
-            Current = this;
-        }
 
         protected virtual void OnLaunched(LaunchActivatedEventArgs args)
         {

@@ -23,8 +23,8 @@ namespace MivoLin.UIDataContain
             byte[] buffer;
             try
             {
-                HttpClient httpClient = new HttpClient();
-                buffer = await httpClient.GetByteArrayAsync("http://" + strHost + "/favicon.ico");
+                using (HttpClient httpClient = new HttpClient())
+                    buffer = await httpClient.GetByteArrayAsync("http://" + strHost + "/favicon.ico");
             }
             catch (Exception)
             {
