@@ -34,14 +34,8 @@ namespace DeflateLib {
 				offset += count - this.data.Length;
 				count = this.data.Length;
 			}
-			while (count > 0) {
-				int index = (int)(this.position % this.data.Length);
-				int part = Math.Min(count, this.data.Length - index);
-				Array.Copy(buffer, offset, this.data, index, part);
-				this.position += part;
-				offset += part;
-				count -= part;
-			}
+			this.CopyIn(buffer, offset, this.position, count);
+			this.position += count;
 		}
 		/// <summary>
 		/// Returns <paramref name="length"/> bytes that start <paramref name="distance"/> bytes back.
@@ -58,13 +52,7 @@ namespace DeflateLib {
 			this.savedCount = 0;
 		}
 		public void Pop() {
-			int restored = 0;
-			while (restored < this.savedCount) {
-				int index = (int)((this.pushedPosition + restored) % this.data.Length);
-				int part = Math.Min(this.savedCount - restored, this.data.Length - index);
-				Array.Copy(this.saved, restored, this.data, index, part);
-				restored += part;
-			}
+			this.CopyIn(this.saved, 0, this.pushedPosition, this.savedCount);
 			this.position = this.pushedPosition;
 			this.savedCount = 0;
 		}
@@ -76,6 +64,16 @@ namespace DeflateLib {
 			if (covered > this.savedCount) {
 				this.CopyOut(this.pushedPosition + this.savedCount, this.saved, this.savedCount, (int)covered - this.savedCount);
 				this.savedCount = (int)covered;
+			}
+		}
+		private void CopyIn(byte[] source, int offset, long to, int length) {
+			while (length > 0) {
+				int index = (int)(to % this.data.Length);
+				int part = Math.Min(length, this.data.Length - index);
+				Array.Copy(source, offset, this.data, index, part);
+				to += part;
+				offset += part;
+				length -= part;
 			}
 		}
 		private void CopyOut(long from, byte[] target, int offset, int length) {
