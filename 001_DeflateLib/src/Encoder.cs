@@ -122,6 +122,7 @@ namespace DeflateLib {
 			this.writer.WriteLSB((UInt16)length, 16);
 			this.writer.WriteLSB((UInt16)(~length), 16);
 			OutputBytes(data, index, length);
+			this.compressor.Initialize(data, index, length);
 		}
 		/// <summary>
 		/// Encodes data into the stream by compressing it.

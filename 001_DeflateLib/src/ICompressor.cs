@@ -1,10 +1,10 @@
 /*
- * What the Encoder asks of a compressor: a preset history, then each block turned into CompressedData.
+ * What the Encoder asks of a compressor: history to keep, then each block turned into CompressedData.
  */
 namespace DeflateLib {
 	public interface ICompressor {
 		/// <summary>
-		/// Presets the history that later blocks may refer back to.
+		/// Adds to the history that later blocks may refer back to: a preset dictionary or bytes copied as a stored block.
 		/// </summary>
 		void Initialize(byte[] data, int index, int length);
 		/// <summary>

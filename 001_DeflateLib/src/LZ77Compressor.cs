@@ -1,6 +1,6 @@
 /*
  * The default compressor: greedy LZ77 over hash chains. It finds repeats of 3 to 258 bytes within
- * the last 32768 bytes, which include the preset dictionary and the blocks compressed before.
+ * the last 32768 bytes, which include the preset dictionary and the blocks written before.
  */
 using System;
 

@@ -147,6 +147,18 @@ namespace DeflateLib.Tests
 
 			Assert.Equal(data.Skip(1).ToArray(), Inflate(ms.ToArray()));
 			Assert.Throws<ArgumentOutOfRangeException>(() => encoder.Copy(new byte[70000], 0, 0x10000, true));
+
+			// The block after a copy refers back past the copied bytes.
+			byte[] text = Text(20000, 8);
+			byte[] input = text.Concat(Noise(5000)).Concat(text).ToArray();
+			ms = new MemoryStream();
+			encoder = new Encoder(ms);
+			encoder.Encode(input, 0, 20000, false);
+			encoder.Copy(input, 20000, 5000, false);
+			encoder.Encode(input, 25000, 20000, true);
+			Assert.Equal(input, Inflate(ms.ToArray()));
+			ms.Position = 0;
+			Assert.Equal(input, ReadAll(new Decoder(ms), 4096));
 		}
 
 		[Fact]
