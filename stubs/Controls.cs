@@ -229,7 +229,8 @@ namespace Windows.UI.Xaml.Controls
                 try
                 {
                     using (HttpClient client = new HttpClient())
-                        page = await client.GetStringAsync(source);
+                    using (HttpResponseMessage response = await client.GetAsync(source))
+                        page = await response.Content.ReadAsStringAsync();
                 }
                 catch (Exception)
                 {

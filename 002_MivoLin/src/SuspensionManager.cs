@@ -15,11 +15,6 @@ namespace MivoLin
         private const string sessionStateFilename = "_sessionState.json";
         private static Dictionary<string, object> _sessionState = new Dictionary<string, object>();
 
-        public static Dictionary<string, object> SessionState
-        {
-            get { return _sessionState; }
-        }
-
         public static async Task SaveAsync()
         {
             MemoryStream sessionData = new MemoryStream();

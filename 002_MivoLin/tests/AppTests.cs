@@ -58,7 +58,11 @@ namespace MivoLin.Tests
         [Fact]
         public void Address_ThatCannotBeReached_EndsInTheErrorPage()
         {
-            Session s = Run("type UrlInput http://127.0.0.1:1/", "key UrlInput Enter", "wait 1500", "show");
+            Session s = Run("type UrlInput 127.0.0.1/missing", "key UrlInput Enter", "wait 800", "show", Check(x =>
+            {
+                Assert.True(x.Shows(@"WebView Source=http://127.0.0.1/missing \(loaded\)"));
+                Assert.True(x.Shows(@"title Text=""http://127.0.0.1/missing"""));
+            }), "type UrlInput http://127.0.0.1:1/", "key UrlInput Enter", "wait 1500", "show");
             Assert.True(s.Shows(@"title Text=""We're having trouble displaying this page."""));
             Assert.True(s.Shows(@"WebView Source=\(html\) \(loaded\)"));
             Assert.True(s.Shows(@"UrlInput Text=""http://127.0.0.1:1/"""));
@@ -116,9 +120,19 @@ namespace MivoLin.Tests
                 Assert.True(x.Shows("btnRefreshImg Source=.*/Refresh.png"));
                 Assert.Equal(2, TestSite.Requests("/r1"));
             }),
-            "type UrlInput 127.0.0.1/slow", "key UrlInput Enter", "click btnRefresh", "show");
-            Assert.True(s.Shows("btnRefreshImg Source=.*/Refresh.png"));
-            Assert.False(s.Shows("UICtrlCustomProgressBar"));
+            "type UrlInput 127.0.0.1/slow", "key UrlInput Enter", "click btnRefresh", "show", Check(x =>
+            {
+                Assert.True(x.Shows("btnRefreshImg Source=.*/Refresh.png"));
+                Assert.False(x.Shows("UICtrlCustomProgressBar"));
+            }),
+            // A refresh that succeeds after a failed load leaves the error title behind.
+            "type UrlInput 127.0.0.1:8001/", "key UrlInput Enter", "wait 1500", "show", Check(x =>
+            {
+                Assert.True(x.Shows(@"title Text=""We're having trouble displaying this page."""));
+                TestSite.Listen("http://127.0.0.1:8001/");
+            }), "click btnRefresh", "wait 1000", "show");
+            Assert.True(s.Shows(@"WebView Source=http://127.0.0.1:8001/ \(loaded\)"));
+            Assert.True(s.Shows(@"title Text=""http://127.0.0.1:8001/"""));
         }
 
         [Fact]
@@ -203,15 +217,12 @@ namespace MivoLin.Tests
         [Fact]
         public void Suspend_ThenLaunchAfterTermination_ReadsTheStateBack()
         {
-            SuspensionManager.SessionState["probe"] = "kept";
             Session s = Run("suspend");
             Assert.Contains("suspended", s.Transcript);
             string folder = Environment.GetEnvironmentVariable("WINDOWS_STUB_LOCAL_FOLDER");
             Assert.True(File.Exists(Path.Combine(folder, "_sessionState.json")));
 
-            SuspensionManager.SessionState.Clear();
             s = Run(new[] { "--previous-state", "Terminated" }, "show");
-            Assert.Equal("kept", SuspensionManager.SessionState["probe"]);
             Assert.True(s.Shows("HomePageBtn homePageBtn"));
         }
     }

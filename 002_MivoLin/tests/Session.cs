@@ -119,7 +119,7 @@ namespace MivoLin.Tests
     }
 
     /// <summary>
-    /// Pages on 127.0.0.1:80, where the app also asks for the favicon; /slow answers after 1.5 seconds.
+    /// Pages on 127.0.0.1:80, where the app also asks for the favicon; /slow answers after 1.5 seconds, /missing with 404 and a body.
     /// </summary>
     internal static class TestSite
     {
@@ -133,10 +133,19 @@ namespace MivoLin.Tests
             if (listener != null)
                 return;
             Environment.SetEnvironmentVariable("WINDOWS_STUB_LOCAL_FOLDER", Directory.CreateTempSubdirectory("mivolin-tests").FullName);
-            listener = new HttpListener();
-            listener.Prefixes.Add(Root);
-            listener.Start();
-            new Thread(Serve) { IsBackground = true }.Start();
+            listener = Listen(Root);
+        }
+
+        /// <summary>
+        /// Serves the same pages on another address, such as a port that was closed when the app first asked.
+        /// </summary>
+        public static HttpListener Listen(string prefix)
+        {
+            HttpListener started = new HttpListener();
+            started.Prefixes.Add(prefix);
+            started.Start();
+            new Thread(() => Serve(started)) { IsBackground = true }.Start();
+            return started;
         }
 
         public static int Requests(string path)
@@ -145,7 +154,7 @@ namespace MivoLin.Tests
                 return requests.TryGetValue(path, out int count) ? count : 0;
         }
 
-        private static void Serve()
+        private static void Serve(HttpListener listener)
         {
             while (true)
             {
@@ -162,6 +171,8 @@ namespace MivoLin.Tests
             byte[] body = path == "/favicon.ico" ? Favicon : Encoding.UTF8.GetBytes("<html><title>" + path + "</title><body>" + path + "</body></html>");
             if (path == "/slow")
                 Thread.Sleep(1500);
+            if (path == "/missing")
+                context.Response.StatusCode = 404;
             context.Response.OutputStream.Write(body, 0, body.Length);
             context.Response.Close();
         }

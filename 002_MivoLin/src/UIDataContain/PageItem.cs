@@ -299,6 +299,8 @@ namespace MivoLin.UIDataContain
             if (this.InHomePage)
                 return;
             this._HistoryController.Current.IsLoadingCompleted = false;
+            this.Title = this.URL;
+            this._HistoryController.Current.Title = this.Title;
             this.PageView.Navigate(new Uri(this.URL));
             this.RestartContentCheck();
         }
