@@ -161,9 +161,8 @@ namespace DeflateLib
 					int len = this.reader.ReadLSB(16);
 					int lenC = this.reader.ReadLSB(16);
 
-					// The test fails when a bit set in len is also set in lenC; for len 0x0005 and
-					// lenC 0xFFFA, len & ~lenC is 5, so it passes.
-					if ((len & ~lenC) != len)
+					// lenC must be the one's complement of len: for len 0x0005 it is 0xFFFA.
+					if (len != (~lenC & 0xFFFF))
 						throw new DeflateLibException("Invalid length of no compression block");
 
 					this.block0DataLeft = len;
@@ -428,6 +427,9 @@ namespace DeflateLib
 			{
 				int len = reader.ReadLSB(lengthExtraLen);
 
+				if (len > 0 && code == 284 && len > 30)
+					throw new DeflateLibException("Invalid length code extra (284)");
+
 				return lengthMin + len;
 			}
 			else
@@ -448,9 +450,6 @@ namespace DeflateLib
 			if (distExtraLen > 0)
 			{
 				int len = reader.ReadLSB(distExtraLen);
-
-				if (len > 0 && distCode == 284 && len > 30)
-					throw new DeflateLibException("Invalid distance code extra (284)");
 
 				return distance + len;
 			}
@@ -524,7 +523,7 @@ namespace DeflateLib
 				{
 					int rep = reader.ReadLSB(2) + 3;
 
-					if (rep + i > arr.Length)
+					if (i == 0 || rep + i > arr.Length)
 						throw new DeflateLibException("Invalid code length extra bits (16)");
 
 					for (int j = 0; j < rep; j++)

@@ -242,7 +242,7 @@ namespace DeflateLib
 					int len = this.reader.ReadLSB(16);
 					int lenC = this.reader.ReadLSB(16);
 
-					if ((len & ~lenC) != len)
+					if (len != (~lenC & 0xFFFF))
 						throw new DeflateLibException("Invalid length of no compression block");
 
 					this.block0DataLeft = len;
@@ -474,6 +474,9 @@ namespace DeflateLib
 			{
 				int len = reader.ReadLSB(lengthExtraLen);
 
+				if (len > 0 && code == 284 && len > 30)
+					throw new DeflateLibException("Invalid length code extra (284)");
+
 				return lengthMin + len;
 			}
 			else
@@ -494,9 +497,6 @@ namespace DeflateLib
 			if (distExtraLen > 0)
 			{
 				int len = reader.ReadLSB(distExtraLen);
-
-				if (len > 0 && distCode == 284 && len > 30)
-					throw new DeflateLibException("Invalid distance code extra (284)");
 
 				return distance + len;
 			}
@@ -566,7 +566,7 @@ namespace DeflateLib
 				{
 					int rep = reader.ReadLSB(2) + 3;
 
-					if (rep + i > arr.Length)
+					if (i == 0 || rep + i > arr.Length)
 						throw new DeflateLibException("Invalid code length extra bits (16)");
 
 					for (int j = 0; j < rep; j++)

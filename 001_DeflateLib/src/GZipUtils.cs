@@ -19,7 +19,7 @@ namespace DeflateLib {
 		/// <summary>
 		/// This flag is here to distinguish the data compressed with the fastest ratio
 		/// </summary>
-		public const int DeflateFastComressionExtraFlag = 5;
+		public const int DeflateFastComressionExtraFlag = 4;
 		public const int FatOS = 0;
 		public const int AmigaOS = 1;
 		public const int VmsOS = 2;
