@@ -15,6 +15,9 @@ namespace DeflateLib
 		{
 			CompressedData cd = new CompressedData();
 
+			if (length == 0)
+				return cd;
+
 			cd.WriteByte(data[index]);
 
 			// From here on positions are taken in data itself, so length becomes the end of the range.

@@ -285,7 +285,8 @@ namespace DeflateLib.Tests
 			byte[] data = Encoding.ASCII.GetBytes("xyz-aaaaaaaaaaaaaaaaaaaaaaaab-abababababababababx-qrs");
 			MemoryStream ms = new MemoryStream();
 			Encoder encoder = new Encoder(ms, new CharSequenceCompressorFactory());
-			encoder.Encode(data, 4, data.Length - 4, true);
+			encoder.Encode(data, 4, data.Length - 4, false);
+			encoder.Encode(data, data.Length, 0, true);
 			Assert.Equal(data.Skip(4).ToArray(), Inflate(ms.ToArray()));
 			Assert.True(ms.Length < data.Length - 4);
 		}
