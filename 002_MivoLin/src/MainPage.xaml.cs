@@ -640,7 +640,7 @@ namespace MivoLin
             {
                 string strInput = UrlInput.Text;
 
-                if (!strInput.StartsWith("http", StringComparison.CurrentCultureIgnoreCase))
+                if (!strInput.StartsWith("http://", StringComparison.CurrentCultureIgnoreCase) && !strInput.StartsWith("https://", StringComparison.CurrentCultureIgnoreCase))
                     _pageGroup.CurrentPage.Navigate("http://" + strInput);
                 else
                     _pageGroup.CurrentPage.Navigate(strInput);

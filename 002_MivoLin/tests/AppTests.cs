@@ -103,10 +103,17 @@ namespace MivoLin.Tests
                     Assert.True(x.Shows("ScrollViewer HomePage") && x.Shows(@"title Text=""Home Page"""));
                     Assert.True(x.Shows("btnBack IsEnabled=False") && x.Shows("btnForward IsEnabled=True"));
                 }),
-                "click btnForward", "click btnForward", "click btnForward", "show");
-            Assert.True(s.Shows(@"UrlInput Text=""http://127.0.0.1/h3"""));
-            Assert.False(s.Shows("ScrollViewer HomePage"));
-            Assert.True(s.Shows("btnBack IsEnabled=True") && s.Shows("btnForward IsEnabled=False"));
+                "click btnForward", "click btnForward", "click btnForward", "show", Check(x =>
+                {
+                    Assert.True(x.Shows(@"UrlInput Text=""http://127.0.0.1/h3"""));
+                    Assert.False(x.Shows("ScrollViewer HomePage"));
+                    Assert.True(x.Shows("btnBack IsEnabled=True") && x.Shows("btnForward IsEnabled=False"));
+                }),
+                // A load stopped before it fails leaves a page that runs no script: Back then loads the entry itself.
+                "type UrlInput 127.0.0.1/broken", "key UrlInput Enter", "click btnRefresh", "wait 1000", "click btnBack", "wait 800", "show");
+            Assert.True(s.Shows(@"WebView Source=http://127.0.0.1/h3 \(loaded\)") && s.Shows(@"UrlInput Text=""http://127.0.0.1/h3"""));
+            Assert.True(s.Shows("btnRefreshImg Source=.*/Refresh.png"));
+            Assert.False(s.Shows("UICtrlCustomProgressBar"));
         }
 
         [Fact]

@@ -95,6 +95,7 @@ namespace MivoLin.Tests
         {
             Assert.Equal("example.com", FaviconMgr.GetHost("HTTP://WWW.Example.com:8080/path?q=1"));
             Assert.Equal("news.example.com", FaviconMgr.GetHost("news.example.com/a"));
+            Assert.Equal("example.com", FaviconMgr.GetHost("https://www.example.com/a"));
             Assert.Equal("127.0.0.1", FaviconMgr.GetHost("http://127.0.0.1:1/"));
             Assert.Equal("", FaviconMgr.GetHost("http://"));
             Assert.Equal("", FaviconMgr.GetHost("not a host"));

@@ -119,7 +119,7 @@ namespace MivoLin.Tests
     }
 
     /// <summary>
-    /// Pages on 127.0.0.1:80, where the app also asks for the favicon; /slow answers after 1.5 seconds, /missing with 404 and a body.
+    /// Pages on 127.0.0.1:80, where the app also asks for the favicon; /slow answers after 1.5 seconds, /broken drops the connection short of its body after 0.3 seconds, /missing answers with 404 and a body.
     /// </summary>
     internal static class TestSite
     {
@@ -171,6 +171,14 @@ namespace MivoLin.Tests
             byte[] body = path == "/favicon.ico" ? Favicon : Encoding.UTF8.GetBytes("<html><title>" + path + "</title><body>" + path + "</body></html>");
             if (path == "/slow")
                 Thread.Sleep(1500);
+            if (path == "/broken")
+            {
+                Thread.Sleep(300);
+                context.Response.ContentLength64 = body.Length + 1;
+                context.Response.OutputStream.Write(body, 0, body.Length);
+                context.Response.Abort();
+                return;
+            }
             if (path == "/missing")
                 context.Response.StatusCode = 404;
             context.Response.OutputStream.Write(body, 0, body.Length);

@@ -66,6 +66,7 @@ namespace MivoLin.UIControl
             rectangle.Visibility = Windows.UI.Xaml.Visibility.Visible;
             background.Visibility = Windows.UI.Xaml.Visibility.Collapsed;
             StoryboardSplash.Begin();
+            StoryboardSplash.Completed -= StoryboardSplash_Completed;
             StoryboardSplash.Completed += StoryboardSplash_Completed;
         }
         private void StoryboardSplash_Completed(object sender, object e)

@@ -95,6 +95,7 @@ namespace MivoLin.UIControl
         {
             scaleTransform.CenterX = this.ActualWidth / 2;
             scaleTransform.CenterY = this.ActualHeight / 2;
+            StoryboardDelete.Completed -= StoryboardDelete_Completed;
             StoryboardDelete.Completed += StoryboardDelete_Completed;
             StoryboardDelete.Begin();
         }

@@ -238,7 +238,9 @@ namespace MivoLin.UIControl
                             this.firstPlay.Resume();
                             break;
                         case (1):
-                            if (this.bSecondPlaySholdStop(this.ProgressValue) == false)
+                            if (this.ProgressValue >= 85)
+                                this.PlayThirdPlay(this.ProgressValue);
+                            else if (this.bSecondPlaySholdStop(this.ProgressValue) == false)
                                 this.secondPlay.Resume();
                             else
                                 PlaySecondPlay(this.ProgressValue);
@@ -280,6 +282,9 @@ namespace MivoLin.UIControl
             DoubleAnimationUsingKeyFrames lastFrame = Create_LastKeyFrames(0.85, 0.99, this._Progressbar, 20);
             lastPlay.Children.Add(lastFrame);
             lastPlay.Completed += lastPlay_Completed;
+
+            if (this.IsIndeterminate)
+                BeginShow();
         }
 
         void UICtrlCustomProgressBar_SizeChanged(object sender, SizeChangedEventArgs e)

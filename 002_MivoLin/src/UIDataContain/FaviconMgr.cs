@@ -73,7 +73,7 @@ namespace MivoLin.UIDataContain
             try
             {
                 strUrl = strUrl.ToLower();
-                if (strUrl.IndexOf("http://") == -1)
+                if (strUrl.IndexOf("http://") == -1 && strUrl.IndexOf("https://") == -1)
                 {
                     strUrl = "http://" + strUrl;
                 }
@@ -125,9 +125,9 @@ namespace MivoLin.UIDataContain
             builder.Append("/favicon.ico");
             string strUrl = builder.ToString();
 
-            HttpClient httpClient = new HttpClient();
+            using HttpClient httpClient = new HttpClient();
             HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, strUrl);
-            HttpResponseMessage response = httpClient.Send(request);
+            using HttpResponseMessage response = httpClient.Send(request);
             HttpContent content = response.Content;
             var buffer = content.ReadAsByteArray();
             InMemoryRandomAccessStream ims = new InMemoryRandomAccessStream();
@@ -154,9 +154,9 @@ namespace MivoLin.UIDataContain
             builder.Append("/favicon.ico");
             string strUrl = builder.ToString();
 
-            HttpClient httpClient = new HttpClient();
+            using HttpClient httpClient = new HttpClient();
             HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, strUrl);
-            HttpResponseMessage response = httpClient.Send(request);
+            using HttpResponseMessage response = httpClient.Send(request);
             HttpContent content = response.Content;
             var buffer = content.ReadAsByteArray();
             MemoryStream ms = new MemoryStream(buffer);

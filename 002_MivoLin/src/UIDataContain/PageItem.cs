@@ -38,7 +38,7 @@ namespace MivoLin.UIDataContain
             function ElementOnClick(e)
             {
                 e = e || window.event;
-                var obj = e.target || e.srcElement;
+                var obj = this;
                 window.external.notify('#onclick#' + obj.getAttribute('href'));
             }
             ";
@@ -322,6 +322,7 @@ namespace MivoLin.UIDataContain
             }
             else
             {
+                ad.IsLoadingCompleted = false;
                 try
                 {
                     this._PageView.InvokeScript("eval", new string[] { "if(history) { history.back(); }" });
@@ -331,6 +332,8 @@ namespace MivoLin.UIDataContain
                 }
                 catch (Exception)
                 {
+                    this.PageView.Navigate(new Uri(ad.URL));
+                    this.RestartContentCheck();
                 }
                 this.URL = ad.URL;
                 this.Title = ad.Title;
@@ -351,6 +354,7 @@ namespace MivoLin.UIDataContain
                 DocumentItem documentItem = this._HistoryController.GoForward(1);
                 if (documentItem == null)
                     return;
+                documentItem.IsLoadingCompleted = false;
                 try
                 {
                     _PageView.InvokeScript("eval", new string[] { "if(history) history.forward();" });
@@ -360,6 +364,8 @@ namespace MivoLin.UIDataContain
                 }
                 catch (Exception)
                 {
+                    this.PageView.Navigate(new Uri(documentItem.URL));
+                    this.RestartContentCheck();
                 }
                 this.URL = documentItem.URL;
                 this.Title = documentItem.Title;

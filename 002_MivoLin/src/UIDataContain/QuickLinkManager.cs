@@ -50,7 +50,7 @@ namespace MivoLin.UIDataContain
             {
                 StorageFolder folder = Windows.ApplicationModel.Package.Current.InstalledLocation;
                 StorageFile file = await folder.GetFileAsync("QuickLink.xml");
-                IRandomAccessStream _randomAccessStream = await file.OpenAsync(FileAccessMode.Read);
+                using IRandomAccessStream _randomAccessStream = await file.OpenAsync(FileAccessMode.Read);
                 var dataReader = new DataReader(_randomAccessStream.GetInputStreamAt(0));
                 UInt32 bytesLoaded = await dataReader.LoadAsync((UInt32)_randomAccessStream.Size);
                 string strXmlContent = dataReader.ReadString(bytesLoaded);

@@ -60,7 +60,7 @@ namespace MivoLin.UIDataContain
             try
             {
                 var file = await folder.GetFileAsync(strFileName);
-                var randomAccessStream = await file.OpenAsync(Windows.Storage.FileAccessMode.Read);
+                using var randomAccessStream = await file.OpenAsync(Windows.Storage.FileAccessMode.Read);
                 var inputStream = randomAccessStream.GetInputStreamAt(0);
                 var dataReader = new Windows.Storage.Streams.DataReader(inputStream);
                 var numBytesLoaded = await dataReader.LoadAsync((uint)randomAccessStream.Size);
