@@ -110,7 +110,7 @@ namespace MivoLin.Tests
                     Assert.True(x.Shows("btnBack IsEnabled=True") && x.Shows("btnForward IsEnabled=False"));
                 }),
                 // A load stopped before it fails leaves a page that runs no script: Back then loads the entry itself.
-                "type UrlInput 127.0.0.1/broken", "key UrlInput Enter", "click btnRefresh", "wait 1000", "click btnBack", "wait 800", "show");
+                "type UrlInput 127.0.0.1/broken", "key UrlInput Enter", "click btnRefresh", "wait 1500", "click btnBack", "wait 800", "show");
             Assert.True(s.Shows(@"WebView Source=http://127.0.0.1/h3 \(loaded\)") && s.Shows(@"UrlInput Text=""http://127.0.0.1/h3"""));
             Assert.True(s.Shows("btnRefreshImg Source=.*/Refresh.png"));
             Assert.False(s.Shows("UICtrlCustomProgressBar"));

@@ -119,7 +119,7 @@ namespace MivoLin.Tests
     }
 
     /// <summary>
-    /// Pages on 127.0.0.1:80, where the app also asks for the favicon; /slow answers after 1.5 seconds, /broken drops the connection short of its body after 0.3 seconds, /missing answers with 404 and a body.
+    /// Pages on 127.0.0.1:80, where the app also asks for the favicon; /slow answers after 1.5 seconds, /broken drops the connection short of its body after 0.8 seconds, /missing answers with 404 and a body.
     /// </summary>
     internal static class TestSite
     {
@@ -173,7 +173,7 @@ namespace MivoLin.Tests
                 Thread.Sleep(1500);
             if (path == "/broken")
             {
-                Thread.Sleep(300);
+                Thread.Sleep(800);
                 context.Response.ContentLength64 = body.Length + 1;
                 context.Response.OutputStream.Write(body, 0, body.Length);
                 context.Response.Abort();
