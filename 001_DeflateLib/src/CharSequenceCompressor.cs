@@ -37,7 +37,7 @@ namespace DeflateLib
 
 						// For 'aaaaa', pos is 1 and len grows from 3 to 4 before reaching the
 						// array end, giving distance 1 and length 4.
-						while (pos + len < length && data[pos] == data[pos + len] && len < 258)
+						while (pos + len < length && data[pos] == data[pos + len] && len < DeflateUtils.MaxLength)
 							len++;
 
 						cd.WriteDistanceLength(1, len);
@@ -51,7 +51,7 @@ namespace DeflateLib
 
 						cd.WriteByte(data[pos++]);
 
-						while (pos + len < length && data[pos + (len & 1)] == data[pos + len] && len < 258)
+						while (pos + len < length && data[pos + (len & 1)] == data[pos + len] && len < DeflateUtils.MaxLength)
 							len++;
 
 						cd.WriteDistanceLength(2, len);

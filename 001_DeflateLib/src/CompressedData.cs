@@ -31,10 +31,10 @@ namespace DeflateLib
 		/// </summary>
 		public void WriteDistanceLength(int distance, int length)
 		{
-			if (distance < 1 || distance > 32768)
+			if (distance < 1 || distance > DeflateUtils.MaxDistance)
 				throw new ArgumentOutOfRangeException("distance");
 
-			if (length < 3 || length > 258)
+			if (length < 3 || length > DeflateUtils.MaxLength)
 				throw new ArgumentOutOfRangeException("length");
 
 			int lcode, lextra;
@@ -61,7 +61,7 @@ namespace DeflateLib
 
 		internal void WriteEOB()
 		{
-			Codes.Add((ushort)256);
+			Codes.Add(DeflateUtils.EndOfBlockCode);
 		}
 	}
 }

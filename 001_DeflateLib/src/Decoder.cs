@@ -23,7 +23,7 @@ namespace DeflateLib
 		/// <summary>
 		/// 32769 bytes leaves room for the largest Deflate distance, 32768.
 		/// </summary>
-		private InfiniteBuffer buffer = new InfiniteBuffer(32769);
+		private InfiniteBuffer buffer = new InfiniteBuffer(DeflateUtils.MaxDistance + 1);
 
 		private Stream input;
 		private BitReader reader;
@@ -101,9 +101,7 @@ namespace DeflateLib
                     if (this.endOfBlocks)
                         break;
 
-                    int read = 0;
-
-					read = this.ReadBlockData(data, index + total, length - total);
+                    int read = this.ReadBlockData(data, index + total, length - total);
 
 					// Zero means the block has nothing left, so blockType goes back to -1 and the
 					// next step reads a new header.
@@ -155,7 +153,7 @@ namespace DeflateLib
 
 			switch (this.blockType)
 			{
-				case 0:
+				case DeflateUtils.NoCompresstionBlockType:
 					this.reader.Align();
 
 					int len = this.reader.ReadLSB(16);
@@ -175,10 +173,7 @@ namespace DeflateLib
 
 					break;
 
-				case 1:
-					codes = DeflateUtils.StaticCodes;
-					dist = DeflateUtils.StaticDistanceCodes;
-
+				case DeflateUtils.StandardCodeBlockType:
 					this.block0DataLeft = 0;
 
 					this.huffmanTrees = DeflateUtils.StaticCodesAndDistances;
@@ -187,7 +182,7 @@ namespace DeflateLib
 
 					break;
 
-				case 2:
+				case DeflateUtils.DynamicCodeBlockType:
 					ReadDynamic(this.reader, out codes, out dist);
 
 					this.block0DataLeft = 0;
@@ -277,7 +272,7 @@ namespace DeflateLib
 		{
 			int start = offset;
 
-			if (this.blockType == 0)
+			if (this.blockType == DeflateUtils.NoCompresstionBlockType)
 			{
 				if (this.block0DataLeft > 0)
 				{
@@ -308,18 +303,18 @@ namespace DeflateLib
 						// length/distance copy.
 						int huffmanCode = ReadHuffmanSequence(this.reader, this.huffmanTrees.Codes);
 
-						this.isEobFound = huffmanCode == 256;
+						this.isEobFound = huffmanCode == DeflateUtils.EndOfBlockCode;
 
 						if (this.isEobFound)
 							break;
-						if (huffmanCode < 256)
+						if (huffmanCode < DeflateUtils.EndOfBlockCode)
 						{
 							data[offset++] = (byte)huffmanCode;
 							this.buffer.WriteByte((byte)huffmanCode);
 
 							count--;
 						}
-						else if (huffmanCode <= 285)
+						else if (huffmanCode <= DeflateUtils.MaxCode)
 						{
 							int len = DecodeLength(this.reader, huffmanCode);
 							int dist = ReadAndDecodeDistance(this.reader, this.huffmanTrees.Distances);
@@ -427,7 +422,7 @@ namespace DeflateLib
 			{
 				int len = reader.ReadLSB(lengthExtraLen);
 
-				if (len > 0 && code == 284 && len > 30)
+				if (code == 284 && len > 30)
 					throw new DeflateLibException("Invalid length code extra (284)");
 
 				return lengthMin + len;
@@ -440,7 +435,7 @@ namespace DeflateLib
 		{
 			int distCode = ReadHuffmanSequence(reader, distancesHuffman);
 
-			if (distCode > 29)
+			if (distCode > DeflateUtils.MaxDistanceCode)
 				throw new DeflateLibException("Invalid distance code");
 
 			int distance, distExtraLen;
@@ -517,9 +512,9 @@ namespace DeflateLib
 			{
 				code = ReadHuffmanSequence(reader, lengthsHuffman);
 
-				if (code < 16)
+				if (code < DeflateUtils.SpecialLengthCodeStart)
 					arr[i] = code;
-				else if (code == 16)
+				else if (code == DeflateUtils.RepeatOfSingleLengthCode)
 				{
 					int rep = reader.ReadLSB(2) + 3;
 
@@ -531,7 +526,7 @@ namespace DeflateLib
 
 					i += rep - 1;
 				}
-				else if (code == 17)
+				else if (code == DeflateUtils.RepeatOfZeroLengthCode)
 				{
 					int rep = reader.ReadLSB(3) + 3;
 
@@ -540,7 +535,7 @@ namespace DeflateLib
 
 					i += rep - 1;
 				}
-				else if (code == 18)
+				else if (code == DeflateUtils.RepeatOfZeroLengthLargeCode)
 				{
 					int rep = reader.ReadLSB(7) + 11;
 

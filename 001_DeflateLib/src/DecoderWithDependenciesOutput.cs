@@ -21,7 +21,7 @@ namespace DeflateLib
 			get { return this.input; }
 		}
 
-		private InfiniteBuffer buffer = new InfiniteBuffer(32769);
+		private InfiniteBuffer buffer = new InfiniteBuffer(DeflateUtils.MaxDistance + 1);
 
 		private Stream input;
 		private BitReader reader;
@@ -103,9 +103,7 @@ namespace DeflateLib
 				if (this.endOfBlocks)
 					break;
 
-				int read = 0;
-
-				read = this.ReadBlockData(data, index + total, length - total);
+				int read = this.ReadBlockData(data, index + total, length - total);
 
 				if (read > 0)
 					total += read;
@@ -166,7 +164,7 @@ namespace DeflateLib
 				if (this.endOfBlocks)
 					break;
 
-				int read = 0;
+				int read;
 				IEnumerable<PreviousDataDependency> deps;
 
 				this.ReadBlockData(data, index + total, length - total, out read, out deps);
@@ -236,7 +234,7 @@ namespace DeflateLib
 
 			switch (this.blockType)
 			{
-				case 0:
+				case DeflateUtils.NoCompresstionBlockType:
 					this.reader.Align();
 
 					int len = this.reader.ReadLSB(16);
@@ -255,10 +253,7 @@ namespace DeflateLib
 
 					break;
 
-				case 1:
-					codes = DeflateUtils.StaticCodes;
-					dist = DeflateUtils.StaticDistanceCodes;
-
+				case DeflateUtils.StandardCodeBlockType:
 					this.block0DataLeft = 0;
 
 					this.huffmanTrees = DeflateUtils.StaticCodesAndDistances;
@@ -267,7 +262,7 @@ namespace DeflateLib
 
 					break;
 
-				case 2:
+				case DeflateUtils.DynamicCodeBlockType:
 					ReadDynamic(this.reader, out codes, out dist);
 
 					this.block0DataLeft = 0;
@@ -311,7 +306,7 @@ namespace DeflateLib
 
 			List<PreviousDataDependency> l = null;
 
-			if (this.blockType == 0)
+			if (this.blockType == DeflateUtils.NoCompresstionBlockType)
 			{
 				if (this.block0DataLeft > 0)
 				{
@@ -338,18 +333,18 @@ namespace DeflateLib
 					{
 						int huffmanCode = ReadHuffmanSequence(this.reader, this.huffmanTrees.Codes);
 
-						this.isEobFound = huffmanCode == 256;
+						this.isEobFound = huffmanCode == DeflateUtils.EndOfBlockCode;
 
 						if (this.isEobFound)
 							break;
-						if (huffmanCode < 256)
+						if (huffmanCode < DeflateUtils.EndOfBlockCode)
 						{
 							data[offset++] = (byte)huffmanCode;
 							this.buffer.WriteByte((byte)huffmanCode);
 
 							count--;
 						}
-						else if (huffmanCode <= 285)
+						else if (huffmanCode <= DeflateUtils.MaxCode)
 						{
 							int len = DecodeLength(this.reader, huffmanCode);
 							int dist = ReadAndDecodeDistance(this.reader, this.huffmanTrees.Distances);
@@ -474,7 +469,7 @@ namespace DeflateLib
 			{
 				int len = reader.ReadLSB(lengthExtraLen);
 
-				if (len > 0 && code == 284 && len > 30)
+				if (code == 284 && len > 30)
 					throw new DeflateLibException("Invalid length code extra (284)");
 
 				return lengthMin + len;
@@ -487,7 +482,7 @@ namespace DeflateLib
 		{
 			int distCode = ReadHuffmanSequence(reader, distancesHuffman);
 
-			if (distCode > 29)
+			if (distCode > DeflateUtils.MaxDistanceCode)
 				throw new DeflateLibException("Invalid distance code");
 
 			int distance, distExtraLen;
@@ -560,9 +555,9 @@ namespace DeflateLib
 			{
 				code = ReadHuffmanSequence(reader, lengthsHuffman);
 
-				if (code < 16)
+				if (code < DeflateUtils.SpecialLengthCodeStart)
 					arr[i] = code;
-				else if (code == 16)
+				else if (code == DeflateUtils.RepeatOfSingleLengthCode)
 				{
 					int rep = reader.ReadLSB(2) + 3;
 
@@ -574,7 +569,7 @@ namespace DeflateLib
 
 					i += rep - 1;
 				}
-				else if (code == 17)
+				else if (code == DeflateUtils.RepeatOfZeroLengthCode)
 				{
 					int rep = reader.ReadLSB(3) + 3;
 
@@ -583,7 +578,7 @@ namespace DeflateLib
 
 					i += rep - 1;
 				}
-				else if (code == 18)
+				else if (code == DeflateUtils.RepeatOfZeroLengthLargeCode)
 				{
 					int rep = reader.ReadLSB(7) + 11;
 
@@ -622,11 +617,11 @@ namespace DeflateLib
 			// Only the counter that matters for the block type is copied; the other stays 0.
 			switch (this.blockType)
 			{
-				case 0:
+				case DeflateUtils.NoCompresstionBlockType:
 					ds.Block0Delayed = this.block0DataLeft;
 					break;
-				case 1:
-				case 2:
+				case DeflateUtils.StandardCodeBlockType:
+				case DeflateUtils.DynamicCodeBlockType:
 					ds.Block12Delayed = this.delayedCount;
 					break;
 			}

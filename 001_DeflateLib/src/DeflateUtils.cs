@@ -254,7 +254,7 @@ namespace DeflateLib {
 			for (int i = 0; i < nodes.Length; i++) {
 				if (nodes[i].Len > 0) {
 					IndexedTreeNode node = new IndexedTreeNode();
-					node.Node = nodes[i]; ;
+					node.Node = nodes[i];
 					node.Index = (UInt16)i;
 					indexedCodes.Add(node);
 				}
@@ -358,8 +358,7 @@ namespace DeflateLib {
 		}
 
 		internal static int GetExtraBitsForLengthCode(int code) {
-			int extr = code;
-			switch (extr) {
+			switch (code) {
 				case DeflateUtils.SpecialLengthCodeStart:
 					return 2;
 				case DeflateUtils.RepeatOfZeroLengthCode:

@@ -71,11 +71,11 @@ namespace DeflateLib {
 			int j = 0;
 			while (i < compressedData.Codes.Count) {
 				if (compressedData.Codes[i] <= DeflateUtils.EndOfBlockCode) {
-					codeCounts[(int)compressedData.Codes[i]]++;
+					codeCounts[compressedData.Codes[i]]++;
 					i += 1;
 				} else {
-					codeCounts[(int)compressedData.Codes[i]]++;
-					distanceCodeCounts[(int)compressedData.Codes[i+2]]++;
+					codeCounts[compressedData.Codes[i]]++;
+					distanceCodeCounts[compressedData.Codes[i+2]]++;
 					i += 4;
 					extraBitsLength += compressedData.CodeBits[j] +compressedData.CodeBits[j + 1];
 					j += 2;
@@ -175,10 +175,8 @@ namespace DeflateLib {
 				///Writing from our buffer to the output stream
 				writer.WriteLSB(DeflateUtils.NoCompresstionBlockType, 2);
 				writer.Align();
-				int count1 = length;
-				int count2 = (~length) & 0xffff;
-				writer.WriteLSB(count1, 16);
-				writer.WriteLSB(count2, 16);
+				writer.WriteLSB(length, 16);
+				writer.WriteLSB((~length) & 0xffff, 16);
 				writer.Align();
 				OutputBytes(data, index, length);
 			} else {
@@ -217,7 +215,7 @@ namespace DeflateLib {
 			int i = 0;
 			int j = 0;
 			while (i < compressedData.Codes.Count) {
-				if (compressedData.Codes[i] <= 256) {
+				if (compressedData.Codes[i] <= DeflateUtils.EndOfBlockCode) {
 					TreeNode literalCode = codesTree[compressedData.Codes[i]];
 					this.writer.WriteMSB(literalCode.Code, literalCode.Len);
 					i += 1;

@@ -63,7 +63,7 @@ namespace DeflateLib {
 		/// <summary>
 		/// Some additional extra flag to improve performance of the compression
 		/// </summary>
-		private Byte xfx;
+		private Byte xfl;
 		/// <summary>
 		/// The OS flag can be some number in the <see cref="GZipHeader"/> for some more informations,
 		/// In most cases this will be UnknownOS.
@@ -81,7 +81,7 @@ namespace DeflateLib {
 		public String Name { get { return this.fname; } set { this.fname = value; } }
 		public String Comment { get { return this.fcomment; } set { this.fcomment = value; } }
 		public UInt32 ModificationTime { get { return this.mtime; } set { this.mtime = value; } }
-		public Byte ExtraFlags { get { return this.xfx; } set { xfx = value; } }
+		public Byte ExtraFlags { get { return this.xfl; } set { xfl = value; } }
 		public Byte OS { get { return this.os; } set { this.os = value; } }
 	}
 	/// <summary>
