@@ -18,8 +18,6 @@ namespace Windows.ApplicationModel
         {
             get { return new StorageFolder(AppContext.BaseDirectory); }
         }
-
-        public StorageFolder InstalledLocationAsStorageFolder { get { return InstalledLocation; } }
     }
 
     public sealed class SuspendingDeferral

@@ -229,7 +229,7 @@ namespace MivoLin
 
         void gridInput_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            UrlInput.Margin = ThicknessCreater.NewThicknewss(rectInput.StrokeThickness, 0, rectInput.StrokeThickness, 0);
+            UrlInput.Margin = ThicknessCreater.NewThickness(rectInput.StrokeThickness, 0, rectInput.StrokeThickness, 0);
             FrameworkElement element = UrlInput.Parent as FrameworkElement;
             if (element.ActualWidth <= 0)
                 return;
@@ -334,9 +334,9 @@ namespace MivoLin
                     homePageBtn.Visibility = Visibility.Collapsed;
                     timeShow.Visibility = Visibility.Collapsed;
 
-                    btnBack.Margin = ThicknessCreater.NewThicknewss(21, 0, 0, 0);
-                    btnForward.Margin = ThicknessCreater.NewThicknewss(87, 0, 0, 0);
-                    btnRefresh.Margin = ThicknessCreater.NewThicknewss(257, 0, 0, 0);
+                    btnBack.Margin = ThicknessCreater.NewThickness(21, 0, 0, 0);
+                    btnForward.Margin = ThicknessCreater.NewThickness(87, 0, 0, 0);
+                    btnRefresh.Margin = ThicknessCreater.NewThickness(257, 0, 0, 0);
 
                 }
                 else
@@ -374,9 +374,9 @@ namespace MivoLin
                     homePageBtn.Visibility = Visibility.Visible;
                     timeShow.Visibility = Visibility.Visible;
 
-                    btnRefresh.Margin = ThicknessCreater.NewThicknewss(34, 0, 0, 0);
-                    btnBack.Margin = ThicknessCreater.NewThicknewss(108, 0, 0, 0);
-                    btnForward.Margin = ThicknessCreater.NewThicknewss(182, 0, 0, 0);
+                    btnRefresh.Margin = ThicknessCreater.NewThickness(34, 0, 0, 0);
+                    btnBack.Margin = ThicknessCreater.NewThickness(108, 0, 0, 0);
+                    btnForward.Margin = ThicknessCreater.NewThickness(182, 0, 0, 0);
                 }
                 else
                 {

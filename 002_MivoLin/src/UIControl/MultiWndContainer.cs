@@ -35,11 +35,11 @@ namespace MivoLin.UIControl
 
             if (d > 0)
             {
-                listBox.Margin = ThicknessCreater.NewThicknewss(0, d, 0, 0);
+                listBox.Margin = ThicknessCreater.NewThickness(0, d, 0, 0);
             }
             else
             {
-                listBox.Margin = ThicknessCreater.NewThicknewss(0, 0, 0, 0);
+                listBox.Margin = ThicknessCreater.NewThickness(0, 0, 0, 0);
             }
         }
 
@@ -52,10 +52,8 @@ namespace MivoLin.UIControl
         {
             listBox.Children.Clear();
 
-            foreach (object item in collection)
+            foreach (PageItem p in collection)
             {
-                var p = item as PageItem;
-
                 var ctl = _AddItem(p);
 
                 if (ctl != null && p == CurrentPage) ctl.SetSelect();
@@ -67,7 +65,7 @@ namespace MivoLin.UIControl
                 p.JudgeHideBtnClose();
             }
             
-            listBox.Margin = ThicknessCreater.NewThicknewss(0, 0, 0, 0);
+            listBox.Margin = ThicknessCreater.NewThickness(0, 0, 0, 0);
         }
 
         public void CloseItem(MultiWndItem uiItem)

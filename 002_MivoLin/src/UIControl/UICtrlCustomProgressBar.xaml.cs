@@ -449,14 +449,14 @@ namespace MivoLin.UIControl
                 this._Progressbar.Fill = this.Foreground;
         }
 
-        DoubleAnimationUsingKeyFrames Create_OneKeyFrames(double StartValue, double EndValue, DependencyObject oBject, int SpanMillSecond)
+        DoubleAnimationUsingKeyFrames Create_OneKeyFrames(double StartValue, double EndValue, DependencyObject target, int SpanMillSecond)
         {
-            DoubleAnimationUsingKeyFrames rect = new DoubleAnimationUsingKeyFrames();
+            DoubleAnimationUsingKeyFrames animation = new DoubleAnimationUsingKeyFrames();
 
             try
             {
-                Storyboard.SetTarget(rect, oBject);
-                Storyboard.SetTargetProperty(rect, "(UIElement.RenderTransform).(CompositeTransform.ScaleX)");
+                Storyboard.SetTarget(animation, target);
+                Storyboard.SetTargetProperty(animation, "(UIElement.RenderTransform).(CompositeTransform.ScaleX)");
 
                 EasingDoubleKeyFrame firstFrame = new EasingDoubleKeyFrame();
                 firstFrame.KeyTime = new KeyTime() { TimeSpan = new TimeSpan(0, 0, 0, 0) };
@@ -469,8 +469,8 @@ namespace MivoLin.UIControl
                 ease2.EasingMode = EasingMode.EaseOut;
                 secondFrame.EasingFunction = ease2;
 
-                rect.KeyFrames.Add(firstFrame);
-                rect.KeyFrames.Add(secondFrame);
+                animation.KeyFrames.Add(firstFrame);
+                animation.KeyFrames.Add(secondFrame);
             }
             catch (Exception e)
             {
@@ -478,16 +478,16 @@ namespace MivoLin.UIControl
 
             }
 
-            return rect;
+            return animation;
         }
-        DoubleAnimationUsingKeyFrames Create_SecondKeyFrames(double StartValue, double EndValue, DependencyObject oBject, int SpanMidSecond)
+        DoubleAnimationUsingKeyFrames Create_SecondKeyFrames(double StartValue, double EndValue, DependencyObject target, int SpanMillSecond)
         {
-            DoubleAnimationUsingKeyFrames rect = new DoubleAnimationUsingKeyFrames();
+            DoubleAnimationUsingKeyFrames animation = new DoubleAnimationUsingKeyFrames();
 
             try
             {
-                Storyboard.SetTarget(rect, oBject);
-                Storyboard.SetTargetProperty(rect, "(UIElement.RenderTransform).(CompositeTransform.ScaleX)");
+                Storyboard.SetTarget(animation, target);
+                Storyboard.SetTargetProperty(animation, "(UIElement.RenderTransform).(CompositeTransform.ScaleX)");
 
 
                 EasingDoubleKeyFrame firstFrame = new EasingDoubleKeyFrame();
@@ -497,29 +497,29 @@ namespace MivoLin.UIControl
                 this.secondFrame1 = firstFrame;
 
                 EasingDoubleKeyFrame secondFrame = new EasingDoubleKeyFrame();
-                secondFrame.KeyTime = new KeyTime() { TimeSpan = new TimeSpan(0, 0, 0, SpanMidSecond / 1000, SpanMidSecond % 1000) };
+                secondFrame.KeyTime = new KeyTime() { TimeSpan = new TimeSpan(0, 0, 0, SpanMillSecond / 1000, SpanMillSecond % 1000) };
                 secondFrame.Value = EndValue;
                 this.secondFrame2 = secondFrame;
 
-                rect.KeyFrames.Add(firstFrame);
-                rect.KeyFrames.Add(secondFrame);
+                animation.KeyFrames.Add(firstFrame);
+                animation.KeyFrames.Add(secondFrame);
             }
             catch (Exception e)
             {
                 Debug.Write(e.Message, e.StackTrace);
             }
 
-            return rect;
+            return animation;
         }
 
-        DoubleAnimationUsingKeyFrames Create_LastKeyFrames(double StartValue, double EndValue, DependencyObject oBject, int SpanSecond)
+        DoubleAnimationUsingKeyFrames Create_LastKeyFrames(double StartValue, double EndValue, DependencyObject target, int SpanSecond)
         {
-            DoubleAnimationUsingKeyFrames rect = new DoubleAnimationUsingKeyFrames();
+            DoubleAnimationUsingKeyFrames animation = new DoubleAnimationUsingKeyFrames();
 
             try
             {
-                Storyboard.SetTarget(rect, oBject);
-                Storyboard.SetTargetProperty(rect, "(UIElement.RenderTransform).(CompositeTransform.ScaleX)");
+                Storyboard.SetTarget(animation, target);
+                Storyboard.SetTargetProperty(animation, "(UIElement.RenderTransform).(CompositeTransform.ScaleX)");
 
 
                 SplineDoubleKeyFrame firstFrame = new SplineDoubleKeyFrame();
@@ -538,15 +538,15 @@ namespace MivoLin.UIControl
                 secondFrame.KeySpline.ControlPoint1 = new Point(0.0, 0.2);
                 secondFrame.KeySpline.ControlPoint2 = new Point(0.5, 1.0);
 
-                rect.KeyFrames.Add(firstFrame);
-                rect.KeyFrames.Add(secondFrame);
+                animation.KeyFrames.Add(firstFrame);
+                animation.KeyFrames.Add(secondFrame);
             }
             catch (Exception e)
             {
                 Debug.Write(e.Message, e.StackTrace);
             }
 
-            return rect;
+            return animation;
         }
     }
 }

@@ -8,11 +8,11 @@ namespace MivoLin.UIControl
 {
     public class bindData
     {
-        private string x;
+        private string _strTitle;
         public string strTitle
         {
-            get { return x; }
-            set { x = value; }
+            get { return _strTitle; }
+            set { _strTitle = value; }
         }
     }
 }

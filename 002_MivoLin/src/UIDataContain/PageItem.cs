@@ -284,7 +284,7 @@ namespace MivoLin.UIDataContain
         public void Navigate(string url)
         {
             if (this.InHomePage)
-                this.CLear();
+                this.Clear();
             _HistoryController.Add(new DocumentItem(url));
             this.InHomePage = false;
             this.Title = url;
@@ -312,9 +312,8 @@ namespace MivoLin.UIDataContain
             if (this.InHomePage)
                 return;
             this.Stop();
-            DocumentItem current = this._HistoryController.Current;
-            DocumentItem ad = this._HistoryController.GoBack(1);
-            if (ad == null)
+            DocumentItem documentItem = this._HistoryController.GoBack(1);
+            if (documentItem == null)
             {
                 this.InHomePage = true;
                 this.URL = "http://";
@@ -322,7 +321,7 @@ namespace MivoLin.UIDataContain
             }
             else
             {
-                ad.IsLoadingCompleted = false;
+                documentItem.IsLoadingCompleted = false;
                 try
                 {
                     this._PageView.InvokeScript("eval", new string[] { "if(history) { history.back(); }" });
@@ -332,11 +331,11 @@ namespace MivoLin.UIDataContain
                 }
                 catch (Exception)
                 {
-                    this.PageView.Navigate(new Uri(ad.URL));
+                    this.PageView.Navigate(new Uri(documentItem.URL));
                     this.RestartContentCheck();
                 }
-                this.URL = ad.URL;
-                this.Title = ad.Title;
+                this.URL = documentItem.URL;
+                this.Title = documentItem.Title;
             }
         }
 
@@ -389,7 +388,7 @@ namespace MivoLin.UIDataContain
             if (this.ContentLoadCompletedEvent != null)
                 this.ContentLoadCompletedEvent(this, new EventArgs());
         }
-        private void CLear()
+        private void Clear()
         {
             if (PageView != null)
                 this.PageView.NavigateToString("<html></html>");

@@ -56,7 +56,7 @@ namespace MivoLin.UIDataContain
         /// </summary>
         private  async void AddDefault()
         {
-            StorageFolder folder = Windows.ApplicationModel.Package.Current.InstalledLocationAsStorageFolder;
+            StorageFolder folder = Windows.ApplicationModel.Package.Current.InstalledLocation;
             try
             {
                 var file = await folder.GetFileAsync(strFileName);

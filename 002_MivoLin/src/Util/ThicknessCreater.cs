@@ -4,7 +4,7 @@ namespace MivoLin.Util
 {
     class ThicknessCreater
     {
-        public static Thickness NewThicknewss(double left = 0, double top = 0, double right = 0, double bottom = 0)
+        public static Thickness NewThickness(double left = 0, double top = 0, double right = 0, double bottom = 0)
         {
             return new Thickness() { Left = left, Top = top, Right = right, Bottom = bottom };
         }
